@@ -1,0 +1,70 @@
+using System;
+using System.Reflection;
+
+namespace MideDex.VisualCommander
+{
+    /// <summary>
+    /// Creates the first type in a loaded assembly that directly implements the requested
+    /// interface.
+    /// </summary>
+    class Activator
+    {
+        public static VisualCommanderExt.ICommand CreateCommand(Assembly a)
+        {
+            Type type = FindType(a, typeof(VisualCommanderExt.ICommand));
+            if (type == null)
+                return null;
+
+            // CreateInstance needs a parameterless constructor. If the type lacks the interface,
+            // "as" gives null instead of throwing.
+            object o = System.Activator.CreateInstance(type);
+            return o as VisualCommanderExt.ICommand;
+        }
+
+        public static VisualCommanderExt.IExtension CreateExtension(Assembly a)
+        {
+            Type type = FindType(a, typeof(VisualCommanderExt.IExtension));
+            if (type == null)
+                return null;
+
+            object o = System.Activator.CreateInstance(type);
+            return o as VisualCommanderExt.IExtension;
+        }
+
+        /// <summary>
+        /// Returns null when no type in the assembly implements the interface. Type order follows
+        /// GetTypes.
+        /// </summary>
+        static Type FindType(Assembly a, Type type)
+        {
+            try
+            {
+                Type[] types = a.GetTypes();
+                foreach (var t in types)
+                {
+                    Type[] interfaces = t.GetInterfaces();
+                    foreach (var i in interfaces)
+                    {
+                        if (i == type)
+                            return t;
+                    }
+                }
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                string text = "";
+                if (e.LoaderExceptions != null)
+                {
+                    foreach (var x in e.LoaderExceptions)
+                        text += x.Message + Environment.NewLine;
+                }
+                System.Windows.MessageBox.Show(
+                    text, "[Visual Commander] Activator ReflectionTypeLoadException.", 
+                    System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);            
+                throw;
+            }
+
+            return null;
+        }
+    }
+}
