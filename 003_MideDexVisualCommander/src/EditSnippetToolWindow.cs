@@ -459,4 +459,12 @@ namespace MideDex.VisualCommander
             }
         }
     }
+
+    /// <summary>
+    /// The command target error the shell's docobj.h defines for a command it doesn't handle.
+    /// </summary>
+    enum OLECMDERR
+    {
+        OLECMDERR_E_NOTSUPPORTED = unchecked((int)0x80040100)
+    }
 }

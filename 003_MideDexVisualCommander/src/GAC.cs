@@ -41,3 +41,35 @@ namespace MideDex.VisualCommander
         }
     }
 }
+
+namespace MideDex.VisualCommander
+{
+    /// <summary>
+    /// The fusion assembly cache, as fusion.h declares it; only QueryAssemblyInfo is called.
+    /// </summary>
+    [ComImport, InterfaceType(ComInterfaceType.InterfaceIsIUnknown), Guid("e707dcde-d1cd-11d2-bab9-00c04f8eceae")]
+    interface IAssemblyCache
+    {
+        [PreserveSig]
+        int UninstallAssembly(uint dwFlags, [MarshalAs(UnmanagedType.LPWStr)] string pszAssemblyName, System.IntPtr pRefData, out uint pulDisposition);
+        [PreserveSig]
+        int QueryAssemblyInfo(uint dwFlags, [MarshalAs(UnmanagedType.LPWStr)] string pszAssemblyName, ref ASSEMBLY_INFO pAsmInfo);
+        [PreserveSig]
+        int CreateAssemblyCacheItem(uint dwFlags, System.IntPtr pvReserved, out System.IntPtr ppAsmItem, [MarshalAs(UnmanagedType.LPWStr)] string pszAssemblyName);
+        [PreserveSig]
+        int CreateAssemblyScavenger(out System.IntPtr ppAsmScavenger);
+        [PreserveSig]
+        int InstallAssembly(uint dwFlags, [MarshalAs(UnmanagedType.LPWStr)] string pszManifestFilePath, System.IntPtr pRefData);
+    }
+
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    struct ASSEMBLY_INFO
+    {
+        public uint cbAssemblyInfo;
+        public uint dwAssemblyFlags;
+        public ulong uliAssemblySizeInKB;
+        [MarshalAs(UnmanagedType.LPWStr)]
+        public string pszCurrentAssemblyPathBuf;
+        public uint cchBuf;
+    }
+}

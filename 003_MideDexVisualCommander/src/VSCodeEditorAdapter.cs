@@ -208,7 +208,7 @@ namespace MideDex.VisualCommander {
         void Initialize( Snippet s ) {
             // The file extension picks the language service. C# always gets ".cs", while VB gets
             // ".vb" only with the Roslyn editor and ".txt" otherwise.
-            string ext = ( s.lang == SnippetLanguage.CSharp ) ? "cs" : ( isRoslynEditor ) ? "vb" : "txt";
+            string ext = ( s.lang == Language.CS ) ? "cs" : ( isRoslynEditor ) ? "vb" : "txt";
             // A fresh GUID per call keeps editors and resets from sharing a file. Example: temp
             // path + "VisualCommander" + new guid + ".cs".
             codeFile = Path.GetTempPath() + "VisualCommander" + Guid.NewGuid().ToString() + "." + ext;

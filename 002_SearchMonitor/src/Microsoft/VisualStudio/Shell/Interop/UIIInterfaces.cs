@@ -42,4 +42,26 @@ namespace Microsoft.VisualStudio.Shell.Interop
     [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime), PreserveSig]
     int Disconnect([MarshalAs(UnmanagedType.Interface), In] IVsUISimpleDataSource pSource);
   }
+  [Guid("110596DC-7A19-4E04-9106-1DB0580F77E9"), ComImport, TypeIdentifier, InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+  public interface IVsUISimpleDataSource
+  {
+    [PreserveSig, MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+    int Invoke([MarshalAs(UnmanagedType.LPWStr), In] string verb, [MarshalAs(UnmanagedType.Struct), In] object pvaIn, [MarshalAs(UnmanagedType.Struct)] out object pvaOut);
+    [PreserveSig, MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+    int EnumVerbs([MarshalAs(UnmanagedType.Interface)] out object ppEnum);
+    [PreserveSig, MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+    int Close();
+  }
+  /// <summary>
+  /// Sink for property changes of a data source; Disconnect is redeclared from IVsUIEventSink, as
+  /// the interop assembly does.
+  /// </summary>
+  [Guid("EC495559-B090-435E-8D7E-3D95286A9BE8"), ComImport, TypeIdentifier, InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+  public interface IVsUIDataSourcePropertyChangeEvents : IVsUIEventSink
+  {
+    [PreserveSig, MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+    new int Disconnect([MarshalAs(UnmanagedType.Interface), In] IVsUISimpleDataSource pSource);
+    [PreserveSig, MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+    int OnPropertyChanged([MarshalAs(UnmanagedType.Interface), In] IVsUIDataSource pDataSource, [MarshalAs(UnmanagedType.LPWStr), In] string prop, [MarshalAs(UnmanagedType.Interface), In] IVsUIObject pVarOld, [MarshalAs(UnmanagedType.Interface), In] IVsUIObject pVarNew);
+  }
 }
