@@ -14,7 +14,7 @@ namespace MideDex.VisualCommander
 
         VSServices vs;
         Model model;
-        // The name each slot (command id) has now.
+        // The friendly name of each renamed slot, by command id.
         Dictionary<uint, string> currentNames;
 
         public FriendlyCommandNames(VSServices vs_, Model model_)
@@ -28,25 +28,41 @@ namespace MideDex.VisualCommander
 
         void Update()
         {
+            Dictionary<uint, string> names = new Dictionary<uint, string>();
             HashSet<string> used = new HashSet<string>();
             for (uint id = 1; id <= Limits.MaxCommands(); id++)
             {
-                string slotName = Prefix + "Command" + id.ToString("D2");
                 Snippet c = model.GetCommand(id);
-                string name = c != null ? Prefix + ToCommandName(c.name) : slotName;
+                string name = c != null ? Prefix + ToCommandName(c.name) : SlotName(id);
                 // A name already taken, or one with no valid character, keeps the slot's own name.
                 if (name == Prefix || !used.Add(name))
-                    name = slotName;
+                    name = SlotName(id);
+                names[id] = name;
+            }
 
-                string current;
-                if (!currentNames.TryGetValue(id, out current))
-                    current = slotName;
-                if (name != current)
+            // Names that change are given back first, so no two slots hold one name at once.
+            foreach (var p in new List<KeyValuePair<uint, string>>(currentNames))
+            {
+                string name;
+                if (!names.TryGetValue(p.Key, out name) || name != p.Value)
                 {
-                    vs.RenameCommand(current, name);
-                    currentNames[id] = name;
+                    vs.RenameCommand(p.Value, SlotName(p.Key));
+                    currentNames.Remove(p.Key);
                 }
             }
+            foreach (var p in names)
+            {
+                if (p.Value != SlotName(p.Key) && !currentNames.ContainsKey(p.Key))
+                {
+                    vs.RenameCommand(SlotName(p.Key), p.Value);
+                    currentNames[p.Key] = p.Value;
+                }
+            }
+        }
+
+        static string SlotName(uint id)
+        {
+            return Prefix + "Command" + id.ToString("D2");
         }
 
         /// <summary>
