@@ -64,12 +64,16 @@ namespace MideDex.VisualCommander
             Add(defaultReferences, typeof(EnvDTE.DTE).Assembly.Location);
             Add(defaultReferences, typeof(EnvDTE80.DTE2).Assembly.Location);
             // Package's own assembly and those of its base types and interfaces, which a class
-            // naming Package compiles against.
+            // naming Package compiles against; mscorlib the compilers add themselves.
             Type package = typeof(Microsoft.VisualStudio.Shell.Package);
+            List<Type> types = new List<Type>(package.GetInterfaces());
             for (Type t = package; t != null; t = t.BaseType)
-                Add(defaultReferences, t.Assembly.Location);
-            foreach (Type i in package.GetInterfaces())
-                Add(defaultReferences, i.Assembly.Location);
+                types.Add(t);
+            foreach (Type t in types)
+            {
+                if (t.Assembly != typeof(object).Assembly)
+                    Add(defaultReferences, t.Assembly.Location);
+            }
             Add(defaultReferences, SatelliteAssembliesResolver.ResolveVisualCommanderExt(vsVersion));
             return defaultReferences;
         }
