@@ -26,10 +26,7 @@ namespace MideDex.VisualCommander
             CompilerResults results;
             if (snippet.includeDebugInformation)
             {
-                // The debugger shows the source from this file.
-                string source = Path.Combine(Compiler.CreateTempDebugDirectory(), DebugFileName(snippet));
-                File.WriteAllText(source, snippet.code);
-                results = provider.CompileAssemblyFromFile(parameters, source);
+                results = provider.CompileAssemblyFromFile(parameters, WriteDebugSource(snippet));
             }
             else
             {
@@ -49,11 +46,15 @@ namespace MideDex.VisualCommander
         }
 
         /// <summary>
-        /// One source file per snippet, e.g. "Command3.cs".
+        /// Writes the snippet's code to its own file in the debug directory, e.g. "Command3.cs",
+        /// from which a debugger shows the source, and returns that file.
         /// </summary>
-        public static string DebugFileName(Snippet snippet)
+        public static string WriteDebugSource(Snippet snippet)
         {
-            return snippet.type.ToString() + snippet.id + (snippet.lang == Language.CS ? ".cs" : ".vb");
+            string source = Path.Combine(Compiler.CreateTempDebugDirectory(),
+                snippet.type.ToString() + snippet.id + (snippet.lang == Language.CS ? ".cs" : ".vb"));
+            File.WriteAllText(source, snippet.code);
+            return source;
         }
     }
 }

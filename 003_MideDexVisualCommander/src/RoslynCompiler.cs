@@ -11,13 +11,7 @@ namespace MideDex.VisualCommander
     {
         public static ICompilerResults Compile(Snippet snippet, string file, List<string> references)
         {
-            string sourcePath = null;
-            if (snippet.includeDebugInformation)
-            {
-                // The debugger shows the source from this file.
-                sourcePath = Path.Combine(Compiler.CreateTempDebugDirectory(), CodeDomCompiler.DebugFileName(snippet));
-                File.WriteAllText(sourcePath, snippet.code);
-            }
+            string sourcePath = snippet.includeDebugInformation ? CodeDomCompiler.WriteDebugSource(snippet) : null;
 
             MemoryStream stream = new MemoryStream();
             // A file's assembly is named after the file, as UserAssembliesResolver looks it up.
