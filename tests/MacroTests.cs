@@ -15,7 +15,9 @@ namespace VisualCommander.Tests
 {
     public class MacroTests
     {
-        const string Std97 = "{5efc7975-14bc-11cf-9b2b-00aa00573819}";
+        // Group GUIDs as the IDE passes them to BeforeExecute: upper case, with braces.
+        const string Std97 = "{5EFC7975-14BC-11CF-9B2B-00AA00573819}";
+        const string Std2K = "{1496A755-94DE-11D0-8C3F-00C04FC2AAE2}";
         const int FindAll = 294;
 
         [Fact]
@@ -63,7 +65,7 @@ namespace VisualCommander.Tests
         public void SupportedCommandsAreLookedUpInTheirOwnGroup()
         {
             int home = (int)VSConstants.VSStd2KCmdID.HOME;
-            Assert.True(SupportedMacroCommands.IsSupported(VSConstants.CMDSETID.StandardCommandSet2K_string, home));
+            Assert.True(SupportedMacroCommands.IsSupported(Std2K, home));
             Assert.False(SupportedMacroCommands.IsSupported(VSConstants.CMDSETID.StandardCommandSet2010_string, home));
             Assert.True(SupportedMacroCommands.IsFindAll(Std97, FindAll));
             Assert.False(SupportedMacroCommands.IsSupported(Std97, FindAll));
@@ -82,9 +84,8 @@ namespace VisualCommander.Tests
             find.Setup(f => f.ReplaceWith).Returns("");
             find.Setup(f => f.SearchPath).Returns("Entire Solution");
             dte.Setup(d => d.Find).Returns(find.Object);
-            var command = new Mock<Command>();
-            command.Setup(c => c.Name).Returns("Edit.SelectAll");
-            dte.Setup(d => d.Commands.Item(VSConstants.CMDSETID.StandardCommandSet2K_string, (int)VSConstants.VSStd2KCmdID.SELECTALL)).Returns(command.Object);
+            dte.Setup(d => d.Commands.Item(Std97, (int)VSConstants.VSStd97CmdID.Undo)).Returns(Mock.Of<Command>(c => c.Name == "Edit.Undo"));
+            dte.Setup(d => d.Commands.Item(Std2K, (int)VSConstants.VSStd2KCmdID.BACKTAB)).Returns(Mock.Of<Command>(c => c.Name == "Edit.TabLeft"));
             return dte;
         }
 
@@ -113,13 +114,14 @@ namespace VisualCommander.Tests
             Assert.Equal(7, filter.Exec(ref group, (uint)VSConstants.VSStd2KCmdID.LEFT, 0, IntPtr.Zero, IntPtr.Zero));
 
             bool cancel = false;
-            BeforeExecute(commandEvents, VSConstants.CMDSETID.StandardCommandSet2K_string, (int)VSConstants.VSStd2KCmdID.SELECTALL, ref cancel);
+            BeforeExecute(commandEvents, Std2K, (int)VSConstants.VSStd2KCmdID.BACKTAB, ref cancel);
             Assert.Empty(recorder.GetMacroCommands(Language.CS));
 
             recorder.Start();
             recorder.OnTypedChar('t');
-            BeforeExecute(commandEvents, VSConstants.CMDSETID.StandardCommandSet2K_string, (int)VSConstants.VSStd2KCmdID.SELECTALL, ref cancel);
-            BeforeExecute(commandEvents, VSConstants.CMDSETID.StandardCommandSet2K_string, 0x7FFF, ref cancel);
+            BeforeExecute(commandEvents, Std97, (int)VSConstants.VSStd97CmdID.Undo, ref cancel);
+            BeforeExecute(commandEvents, Std2K, (int)VSConstants.VSStd2KCmdID.BACKTAB, ref cancel);
+            BeforeExecute(commandEvents, Std2K, 0x7FFF, ref cancel);
             BeforeExecute(commandEvents, Std97, FindAll, ref cancel);
             recorder.Stop();
             listener.Close();
@@ -127,9 +129,10 @@ namespace VisualCommander.Tests
 
             List<string> steps = recorder.GetMacroCommands(Language.CS);
             Assert.Equal("(DTE.ActiveDocument.Selection as EnvDTE.TextSelection).Text = @\"t\";", steps[0]);
-            Assert.Equal("DTE.ExecuteCommand(@\"Edit.SelectAll\");", steps[1]);
-            Assert.Equal("DTE.Find.FindWhat = @\"needle\";", steps[6]);
-            Assert.Single(steps.FindAll(s => s.StartsWith("DTE.ExecuteCommand")));
+            Assert.Equal("DTE.ExecuteCommand(@\"Edit.Undo\");", steps[1]);
+            Assert.Equal("DTE.ExecuteCommand(@\"Edit.TabLeft\");", steps[2]);
+            Assert.Equal("DTE.Find.FindWhat = @\"needle\";", steps[7]);
+            Assert.Equal(2, steps.FindAll(s => s.StartsWith("DTE.ExecuteCommand")).Count);
         }
 
         delegate void AddFilter(IOleCommandTarget filter, out IOleCommandTarget next);

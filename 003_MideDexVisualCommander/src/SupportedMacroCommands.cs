@@ -5,8 +5,8 @@ namespace MideDex.VisualCommander {
     /// <summary>
     /// Allow-list of editor commands, keyed by command group GUID string and numeric command ID. A
     /// command counts as supported only when its group string matches one of the three GUID strings
-    /// below exactly and its ID appears in that group's table. Every other group, including an
-    /// unknown or null one, is rejected.
+    /// below, whatever its case, and its ID appears in that group's table. Every other group,
+    /// including an unknown or null one, is rejected.
     /// </summary>
     class SupportedMacroCommands {
         /// <summary>
@@ -55,6 +55,8 @@ namespace MideDex.VisualCommander {
             VSConstants.VSStd2KCmdID.TAB,
             VSConstants.VSStd2KCmdID.TOGGLEWORDWRAP,
             VSConstants.VSStd2KCmdID.UNCOMMENT_BLOCK,
+            VSConstants.VSStd2KCmdID.ZOOMIN,
+            VSConstants.VSStd2KCmdID.ZOOMOUT,
             VSConstants.VSStd2KCmdID.COMMENT_BLOCK,
             VSConstants.VSStd2KCmdID.OUTLN_COLLAPSE_TO_DEF,
         };
@@ -183,15 +185,12 @@ namespace MideDex.VisualCommander {
             0x5848,
         };
         /// <summary>
-        /// Group strings are compared with plain ordinal string equality, not parsed as Guids.
-        /// Case, hyphens and braces must match the caller's text exactly. This one is lower case
-        /// with braces while std12CommandsGuid is upper case, so the same GUID written differently
-        /// by a caller would not match.
+        /// Group strings are compared ignoring case, so this lower-case one matches the
+        /// upper-case form the IDE passes. Hyphens and braces must match the caller's text.
         /// </summary>
         static string std97CommandsGuid = "{5efc7975-14bc-11cf-9b2b-00aa00573819}";
         /// <summary>
-        /// The VSStd2K group, which std2KCommands lists. Taken from the SDK constant, so the
-        /// caller's string must use the same formatting as that constant.
+        /// The VSStd2K group, which std2KCommands lists. Taken from the SDK constant.
         /// </summary>
         static string std2KCommandsGuid = VSConstants.CMDSETID.StandardCommandSet2K_string;
         static string std12CommandsGuid = "{13A986AB-F3B6-4335-9E97-0B503F22BE37}";
@@ -203,18 +202,18 @@ namespace MideDex.VisualCommander {
         /// for the longest one.
         /// </summary>
         public static bool IsSupported( string Guid, int ID ) {
-            if ( Guid == std97CommandsGuid ) {
+            if ( string.Equals( Guid, std97CommandsGuid, StringComparison.OrdinalIgnoreCase ) ) {
                 // Casting each enum member to int lets it be compared directly with the raw ID. No
                 // conversion of ID back to the enum is needed, so IDs outside the enum simply fail
                 // to match.
                 return Array.Exists( std97Commands, ( VSConstants.VSStd97CmdID i ) => {
                     return ( int )i == ID;
                 } );
-            } else if ( Guid == std2KCommandsGuid ) {
+            } else if ( string.Equals( Guid, std2KCommandsGuid, StringComparison.OrdinalIgnoreCase ) ) {
                 return Array.Exists( std2KCommands, ( VSConstants.VSStd2KCmdID i ) => {
                     return ( int )i == ID;
                 } );
-            } else if ( Guid == std12CommandsGuid ) {
+            } else if ( string.Equals( Guid, std12CommandsGuid, StringComparison.OrdinalIgnoreCase ) ) {
                 // Plain integer comparison. A duplicate entry matches at its first occurrence and
                 // the rest are never reached.
                 return Array.Exists( std12Commands, ( int i ) => i == ID );
@@ -229,9 +228,8 @@ namespace MideDex.VisualCommander {
         /// IsSupported.
         /// </summary>
         public static bool IsFindAll( string Guid, int ID ) {
-            // Uses the same exact-string GUID comparison as IsSupported, so formatting of the
-            // caller's GUID must match here too.
-            return Guid == std97CommandsGuid && ID == 294;
+            // Uses the same GUID comparison as IsSupported.
+            return string.Equals( Guid, std97CommandsGuid, StringComparison.OrdinalIgnoreCase ) && ID == 294;
         }
     }
 }
