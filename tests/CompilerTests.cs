@@ -57,7 +57,7 @@ namespace VisualCommander.Tests
         [Theory]
         [InlineData(Language.CS, LanguageVersion.v4, "public class C\n{\n    void F() { int x = \"s\"; }\n}\n", 3, 24)]
         [InlineData(Language.CS, LanguageVersion.v6, "public class C\n{\n    void F() { int x = \"s\"; }\n}\n", 3, 24)]
-        [InlineData(Language.VB, LanguageVersion.v4, "Public Class C\n    Sub F()\n        Dim x As Foo\n    End Sub\nEnd Class\n", 3, 18)]
+        [InlineData(Language.VB, LanguageVersion.v4, "Public Class C\n    Sub F()\n        Dim s = UCase(\"needs no Imports\")\n        Dim x As Foo\n    End Sub\nEnd Class\n", 4, 18)]
         public void ErrorsCarryLineAndColumn(Language lang, string langVersion, string code, int line, int column)
         {
             Snippet s = NewSnippet(lang, langVersion, code);
