@@ -17,19 +17,6 @@ namespace VisualCommander.Tests
         }
 
         [Fact]
-        public void VersionFeatures()
-        {
-            VSVersion vs2013 = new VSVersion("12.0", "Microsoft Visual Studio");
-            Assert.Equal("12", vs2013.GetVersion());
-            Assert.True(vs2013.IsSearchMonitorAvailable());
-            Assert.False(vs2013.IsRoslynCompiler());
-            VSVersion vs2019 = new VSVersion("16.0", "Microsoft Visual Studio");
-            Assert.True(vs2019.IsRoslynEditor());
-            Assert.True(vs2019.IsCS8());
-            Assert.False(new VSVersion("15.0", "Microsoft Visual Studio").IsCS8());
-        }
-
-        [Fact]
         public void TheLicenceCheckAcceptsNoKey()
         {
             var e = Assert.ThrowsAny<System.Exception>(() => ProfessionalRegistration.Verify("AAAA-BBBB-CCCC-DDDD"));

@@ -4,8 +4,8 @@ using System.Windows.Media;
 
 namespace MideDex.VisualCommander {
     /// <summary>
-    /// Plain TextBox fallback editor. Navigation, modification tracking and reference updates do
-    /// nothing here.
+    /// Plain TextBox fallback editor. Navigation moves the caret; modification tracking and
+    /// reference updates do nothing here.
     /// </summary>
     class TextCodeEditor : ICodeEditor {
         TextBox textBox;
@@ -34,6 +34,9 @@ namespace MideDex.VisualCommander {
         }
 
         public void NavigateTo( int line, int column ) {
+            textBox.CaretIndex = textBox.GetCharacterIndexFromLineIndex( line ) + column;
+            textBox.ScrollToLine( line );
+            textBox.Focus();
         }
 
         public object GetUIControl() {
