@@ -4,7 +4,7 @@ using System.Reflection;
 namespace MideDex.VisualCommander
 {
     /// <summary>
-    /// Creates the first type in a loaded assembly that directly implements the requested
+    /// Creates the first concrete type in a loaded assembly that implements the requested
     /// interface.
     /// </summary>
     class Activator
@@ -32,8 +32,8 @@ namespace MideDex.VisualCommander
         }
 
         /// <summary>
-        /// Returns null when no type in the assembly implements the interface. Type order follows
-        /// GetTypes.
+        /// Returns null when no concrete type in the assembly implements the interface. Abstract
+        /// classes and interfaces are skipped, as they can't be created. Type order follows GetTypes.
         /// </summary>
         static Type FindType(Assembly a, Type type)
         {
@@ -45,7 +45,7 @@ namespace MideDex.VisualCommander
                     Type[] interfaces = t.GetInterfaces();
                     foreach (var i in interfaces)
                     {
-                        if (i == type)
+                        if (i == type && !t.IsAbstract)
                             return t;
                     }
                 }

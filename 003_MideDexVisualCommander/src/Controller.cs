@@ -610,7 +610,7 @@ namespace MideDex.VisualCommander
       {
         using (new WaitCursor())
         {
-          r = Compiler.CompileInMemory(s, referenceManager.GetAllReferences(s.referencedAssemblies, commonCodeManager.GetAssemblies()));
+          r = Compiler.CompileInMemory(s, GetAllReferences(s));
         }
       }
       catch (CompilationException e)

@@ -108,13 +108,18 @@ public partial class EditSnippetControl : UserControl
     }
 
     /// <summary>
-    /// Stops polling before the save prompt. Saving with controlClosed set leaves the modified
-    /// state and title alone, because the control is going away.
+    /// Stops polling and compares the code once more before the save prompt, so an edit made
+    /// since the last tick counts. Saving with controlClosed set leaves the modified state and
+    /// title alone, because the control is going away.
     /// </summary>
     public void Close()
     {
         codeChangesMonitorTimer.Stop();
         codeChangesMonitorTimer.Tick -= OnCodeChangesMonitorTimerTick;
+        if (codeEditor.GetText() != lastCodeEditorText)
+        {
+            modified = true;
+        }
 
         helpLink.Click -= OnHelp;
 
@@ -346,6 +351,9 @@ public partial class EditSnippetControl : UserControl
         }
         if (!controlClosed) {
             modified = false;
+            // The saved code is the new baseline, so the next tick or Close doesn't count it as an
+            // edit.
+            lastCodeEditorText = snippet.code;
             UpdateTitle();
             codeEditor.ClearModified();
         }
@@ -404,6 +412,7 @@ public partial class EditSnippetControl : UserControl
         }
         if (!IsThisSnippetError()) {
             MessageBox.Show("This is the error from the common code module " + compilationException.snippet.name + ".", "Compilation error", MessageBoxButton.OK, MessageBoxImage.Information);
+            return;
         }
 
         // The caret line index is used as an error index. This assumes the error text has exactly

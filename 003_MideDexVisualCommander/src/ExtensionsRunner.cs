@@ -10,7 +10,7 @@ namespace MideDex.VisualCommander
 {
     /// <summary>
     /// Tracks installed extensions by snippet id. Each extension's references are added to the
-    /// resolver before SetSite and removed when it is closed.
+    /// resolver before SetSite and removed when it is closed or SetSite fails.
     /// </summary>
     class ExtensionsRunner
     {
@@ -76,6 +76,8 @@ namespace MideDex.VisualCommander
             catch (Exception ex)
             {
                 MessageBox.Show(ex.ToString(), "[Visual Commander] Extension \"" + info.name + "\" SetSite exception", MessageBoxButton.OK, MessageBoxImage.Error);
+                // It is not stored, so nothing would remove them later.
+                resolver.RemoveRange(info.referencedAssemblies);
                 return false;
             }
             return true;

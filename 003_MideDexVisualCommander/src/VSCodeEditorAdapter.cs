@@ -62,8 +62,8 @@ namespace MideDex.VisualCommander {
         }
 
         /// <summary>
-        /// Finds the document data for codeFile in the running document table and saves it with
-        /// SaveCopyAs. Throws if the file cannot be found there.
+        /// Finds the document data for codeFile in the running document table and saves it silently
+        /// to that file, which clears its dirty flag. Throws if the file cannot be found there.
         /// </summary>
         public void ClearModified() {
             IVsHierarchy _;
@@ -74,7 +74,7 @@ namespace MideDex.VisualCommander {
             try {
                 string bstrMkDocument;
                 int pfSaveCanceled;
-                ErrorHandler.ThrowOnFailure( ( ( IVsPersistDocData )Marshal.GetObjectForIUnknown( ppunkDocData ) ).SaveDocData( VSSAVEFLAGS.VSSAVE_SaveCopyAs, out bstrMkDocument, out pfSaveCanceled ) );
+                ErrorHandler.ThrowOnFailure( ( ( IVsPersistDocData )Marshal.GetObjectForIUnknown( ppunkDocData ) ).SaveDocData( VSSAVEFLAGS.VSSAVE_SilentSave, out bstrMkDocument, out pfSaveCanceled ) );
             } finally {
                 // Released even when saving throws, balancing the reference returned by
                 // FindAndLockDocument.
@@ -149,10 +149,14 @@ namespace MideDex.VisualCommander {
         }
 
         /// <summary>
-        /// Each field is nulled after closing, so a second Close skips the window and view. Delete
-        /// errors are ignored so Close never throws on that step.
+        /// Each field is nulled after closing, so a second Close skips the workspace, window, view
+        /// and invisible editor. Delete errors are ignored so Close never throws on that step.
         /// </summary>
         public void Close() {
+            if ( roslynWorkspace != null ) {
+                ( roslynWorkspace as RoslynWorkspace.Workspace ).Close();
+                roslynWorkspace = null;
+            }
             if ( codeWindow != null ) {
                 codeWindow.Close();
                 codeWindow = null;
@@ -160,6 +164,11 @@ namespace MideDex.VisualCommander {
             if ( textView != null ) {
                 textView.CloseView();
                 textView = null;
+            }
+            if ( invisibleEditor != null ) {
+                // Releasing the last reference unregisters the invisible editor and its document.
+                Marshal.ReleaseComObject( invisibleEditor );
+                invisibleEditor = null;
             }
             try {
                 File.Delete( codeFile );
