@@ -130,7 +130,7 @@ namespace MideDex.VisualCommander
             {
                 ExceptionHandler.UnhandledException(e);
             }
-            pResult = 7;
+            pResult = (uint)__VSFINDRESULT.VSFR_Error;
             return VSConstants.S_FALSE;
         }
 

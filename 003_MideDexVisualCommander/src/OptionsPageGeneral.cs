@@ -10,7 +10,7 @@ using Microsoft.VisualStudio.Shell;
 
 namespace MideDex.VisualCommander
 {
-    [Guid("f3c36eea-7845-4F80-9BDE-4A6ac6A2556b")]
+    [Guid(GuidList.guidPageGeneralString)]
     class OptionsPageGeneral : DialogPage
     {
         private ElementHost elementHost;

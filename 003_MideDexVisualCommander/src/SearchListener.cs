@@ -40,10 +40,10 @@ class SearchListener
         if (newValue == intSearchOn)
         {
             Window window = dte.ActiveWindow;
-            // A search is recorded only when the active window's ObjectKind equals this GUID.
+            // A search is recorded only when the active window is the Find and Replace window.
             // Searches started with any other window active are not recorded.
             if (window != null && window.ObjectKind != null &&
-                window.ObjectKind == "{CF2DDC32-8CAD-11D2-9302-005345000000}")
+                window.ObjectKind == Constants.vsWindowKindFindReplace)
             {
                 // The Find settings are captured at the moment the search starts.
                 macroRecorder.OnSearch(new MacroFind(dte.Find));

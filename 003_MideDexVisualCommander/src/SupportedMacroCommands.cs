@@ -185,10 +185,10 @@ namespace MideDex.VisualCommander {
             0x5848,
         };
         /// <summary>
-        /// Group strings are compared ignoring case, so this lower-case one matches the
-        /// upper-case form the IDE passes. Hyphens and braces must match the caller's text.
+        /// The VSStd97 group, which std97Commands lists. Taken from the SDK constant. Group strings
+        /// are compared ignoring case; hyphens and braces must match the caller's text.
         /// </summary>
-        static string std97CommandsGuid = "{5efc7975-14bc-11cf-9b2b-00aa00573819}";
+        static string std97CommandsGuid = VSConstants.CMDSETID.StandardCommandSet97_string;
         /// <summary>
         /// The VSStd2K group, which std2KCommands lists. Taken from the SDK constant.
         /// </summary>
@@ -229,7 +229,7 @@ namespace MideDex.VisualCommander {
         /// </summary>
         public static bool IsFindAll( string Guid, int ID ) {
             // Uses the same GUID comparison as IsSupported.
-            return string.Equals( Guid, std97CommandsGuid, StringComparison.OrdinalIgnoreCase ) && ID == 294;
+            return string.Equals( Guid, std97CommandsGuid, StringComparison.OrdinalIgnoreCase ) && ID == ( int )VSConstants.VSStd97CmdID.FindCmd;
         }
     }
 }

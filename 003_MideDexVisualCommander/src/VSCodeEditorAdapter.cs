@@ -222,7 +222,7 @@ namespace MideDex.VisualCommander {
             // path + "VisualCommander" + new guid + ".cs".
             codeFile = Path.GetTempPath() + "VisualCommander" + Guid.NewGuid().ToString() + "." + ext;
             File.WriteAllText( codeFile, s.code );
-            ErrorHandler.ThrowOnFailure( ( ( IVsInvisibleEditorManager )vs.GetService( typeof( SVsInvisibleEditorManager ) ) ).RegisterInvisibleEditor( codeFile, null, 1, null, out invisibleEditor ) );
+            ErrorHandler.ThrowOnFailure( ( ( IVsInvisibleEditorManager )vs.GetService( typeof( SVsInvisibleEditorManager ) ) ).RegisterInvisibleEditor( codeFile, null, ( uint )_EDITORREGFLAGS.RIEF_ENABLECACHING, null, out invisibleEditor ) );
             System.IntPtr ppvObj = System.IntPtr.Zero;
             Guid IID_IVsTextLines = typeof( IVsTextLines ).GUID;
             ErrorHandler.ThrowOnFailure( invisibleEditor.GetDocData( 1, ref IID_IVsTextLines, out ppvObj ) );

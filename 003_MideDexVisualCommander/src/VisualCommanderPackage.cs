@@ -20,13 +20,13 @@ namespace MideDex.VisualCommander {
     [ProvideAutoLoad( VSConstants.UICONTEXT.NoSolution_string, PackageAutoLoadFlags.BackgroundLoad )]
     [ProvideAutoLoad( VSConstants.UICONTEXT.SolutionExists_string, PackageAutoLoadFlags.BackgroundLoad )]
     [ProvideService( typeof( ServiceForPackageInitialization ) )]
-    [ProvideToolWindow( typeof( CommandsToolWindow ), Style = VsDockStyle.Tabbed, Window = "{3AE79031-E1BC-11D0-8F78-00A0C9110057}" )]
-    [ProvideToolWindow( typeof( ExtensionsToolWindow ), Style = VsDockStyle.Tabbed, Window = "{3AE79031-E1BC-11D0-8F78-00A0C9110057}" )]
-    [ProvideToolWindow( typeof( CommonCodeToolWindow ), Style = VsDockStyle.Tabbed, Window = "{3AE79031-E1BC-11D0-8F78-00A0C9110057}" )]
-    [ProvideToolWindow( typeof( CommandExamplesToolWindow ), Style = VsDockStyle.Tabbed, Window = "{3AE79031-E1BC-11D0-8F78-00A0C9110057}" )]
-    [ProvideToolWindow( typeof( ExtensionExamplesToolWindow ), Style = VsDockStyle.Tabbed, Window = "{3AE79031-E1BC-11D0-8F78-00A0C9110057}" )]
+    [ProvideToolWindow( typeof( CommandsToolWindow ), Style = VsDockStyle.Tabbed, Window = EnvDTE.Constants.vsWindowKindSolutionExplorer )]
+    [ProvideToolWindow( typeof( ExtensionsToolWindow ), Style = VsDockStyle.Tabbed, Window = EnvDTE.Constants.vsWindowKindSolutionExplorer )]
+    [ProvideToolWindow( typeof( CommonCodeToolWindow ), Style = VsDockStyle.Tabbed, Window = EnvDTE.Constants.vsWindowKindSolutionExplorer )]
+    [ProvideToolWindow( typeof( CommandExamplesToolWindow ), Style = VsDockStyle.Tabbed, Window = EnvDTE.Constants.vsWindowKindSolutionExplorer )]
+    [ProvideToolWindow( typeof( ExtensionExamplesToolWindow ), Style = VsDockStyle.Tabbed, Window = EnvDTE.Constants.vsWindowKindSolutionExplorer )]
     [ProvideToolWindow( typeof( EditSnippetToolWindow ), Transient = true, MultiInstances = true, Style = VsDockStyle.MDI )]
-    [Guid( "9a7ebb7f-b08c-4e35-9898-a7b73468a624" )]
+    [Guid( GuidList.guidVisualCommanderPkgString )]
     public sealed class VisualCommanderPackage : AsyncPackage {
         /// <summary>
         /// Static so tool windows and command filters reach it through the static getters below. It
@@ -250,8 +250,8 @@ namespace MideDex.VisualCommander {
 
         public int Exec( ref Guid pguidCmdGroup, uint nCmdID, uint nCmdexecopt, IntPtr pvaIn, IntPtr pvaOut ) {
             try {
-                // VSStd2K ID 1 with an input variant carries the typed character.
-                if ( pguidCmdGroup == VSConstants.VSStd2K && nCmdID == 1 && pvaIn != IntPtr.Zero ) {
+                // TYPECHAR with an input variant carries the typed character.
+                if ( pguidCmdGroup == VSConstants.VSStd2K && nCmdID == ( uint )VSConstants.VSStd2KCmdID.TYPECHAR && pvaIn != IntPtr.Zero ) {
                     var macroRecorder = VisualCommanderPackage.GetMacroRecorder();
                     if ( macroRecorder != null && macroRecorder.IsRecordingInProgress() ) {
                         var variant = Marshal.GetObjectForNativeVariant( pvaIn );
