@@ -17,13 +17,13 @@ class MacroText : IMacroCommand
     {
         // C# needs the cast because Selection is typed as object. VB resolves the Text member
         // late, so no cast is used.
-        string chopCommand = lang == Language.CS
+        string selection = lang == Language.CS
             ? "(DTE.ActiveDocument.Selection as EnvDTE.TextSelection)"
             : "DTE.ActiveDocument.Selection";
 
         return new List<string>()
         {
-            chopCommand + ".Text = " +
+            selection + ".Text = " +
                 MacroUtils.CreateStringLiteral(text, lang) + MacroUtils.EndOfLineSuffix(lang)
         };
     }

@@ -200,16 +200,16 @@ namespace MideDex.VisualCommander
 
         private void AddCheckboxColumn(GridViewColumnCollection columns, string name, string bindingName)
         {
-            GridViewColumn column1 = new GridViewColumn();
-            column1.Header = name;
+            GridViewColumn column = new GridViewColumn();
+            column.Header = name;
             DataTemplate dataTemplate = new DataTemplate(typeof(bool));
-            FrameworkElementFactory factory1 = new FrameworkElementFactory(typeof(CheckBox));
+            FrameworkElementFactory factory = new FrameworkElementFactory(typeof(CheckBox));
             // CheckBox.IsChecked binds two-way by default, so ticking a box writes through to
             // ListItem.Enabled.
-            factory1.SetBinding(CheckBox.IsCheckedProperty, new Binding(bindingName));
-            dataTemplate.VisualTree = factory1;
-            column1.CellTemplate = dataTemplate;
-            columns.Add(column1);
+            factory.SetBinding(CheckBox.IsCheckedProperty, new Binding(bindingName));
+            dataTemplate.VisualTree = factory;
+            column.CellTemplate = dataTemplate;
+            columns.Add(column);
         }
 
         private void buttonAdd_Click(object sender, RoutedEventArgs e)

@@ -66,11 +66,8 @@ namespace MideDex.VisualCommander {
         /// to that file, which clears its dirty flag. Throws if the file cannot be found there.
         /// </summary>
         public void ClearModified() {
-            IVsHierarchy _;
-            uint _1;
             System.IntPtr ppunkDocData;
-            uint _2;
-            ErrorHandler.ThrowOnFailure( ( ( IVsRunningDocumentTable )vs.GetService( typeof( SVsRunningDocumentTable ) ) ).FindAndLockDocument( 0, codeFile, out _, out _1, out ppunkDocData, out _2 ) );
+            ErrorHandler.ThrowOnFailure( ( ( IVsRunningDocumentTable )vs.GetService( typeof( SVsRunningDocumentTable ) ) ).FindAndLockDocument( 0, codeFile, out _, out _, out ppunkDocData, out _ ) );
             try {
                 string bstrMkDocument;
                 int pfSaveCanceled;
@@ -182,9 +179,9 @@ namespace MideDex.VisualCommander {
         /// </summary>
         static void DisableSplitter( IVsCodeWindow codeWindow ) {
             IVsCodeWindowEx codeWindowEx = ( IVsCodeWindowEx )codeWindow;
-            INITVIEW[] iniitalView = new INITVIEW[ 1 ];
+            INITVIEW[] initialView = new INITVIEW[ 1 ];
             codeWindowEx.Initialize( ( uint )_codewindowbehaviorflags.CWB_DISABLESPLITTER,
-                        VSUSERCONTEXTATTRIBUTEUSAGE.VSUC_Usage_Filter, "", "", 0, iniitalView );
+                        VSUSERCONTEXTATTRIBUTEUSAGE.VSUC_Usage_Filter, "", "", 0, initialView );
         }
 
         /// <summary>
