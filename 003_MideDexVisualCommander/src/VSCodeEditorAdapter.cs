@@ -67,7 +67,7 @@ namespace MideDex.VisualCommander {
         /// </summary>
         public void ClearModified() {
             System.IntPtr ppunkDocData;
-            ErrorHandler.ThrowOnFailure( ( ( IVsRunningDocumentTable )vs.GetService( typeof( SVsRunningDocumentTable ) ) ).FindAndLockDocument( 0, codeFile, out _, out _, out ppunkDocData, out _ ) );
+            ErrorHandler.ThrowOnFailure( ( ( IVsRunningDocumentTable )vs.GetService( typeof( SVsRunningDocumentTable ) ) ).FindAndLockDocument( ( uint )_VSRDTFLAGS.RDT_NoLock, codeFile, out _, out _, out ppunkDocData, out _ ) );
             try {
                 string bstrMkDocument;
                 int pfSaveCanceled;

@@ -202,7 +202,7 @@ namespace MideDex.VisualCommander {
 
         public void CloseToolWindow( ToolWindowPane window ) {
             if ( window != null && window.Frame != null )
-                ( window.Frame as IVsWindowFrame ).CloseFrame( 0x10100 );
+                ( window.Frame as IVsWindowFrame ).CloseFrame( ( uint )__FRAMECLOSE.FRAMECLOSE_NoSave );
         }
 
         public void RenameCommand( string oldName, string newName ) {
