@@ -17,8 +17,7 @@ namespace MideDex.VisualCommander
 
             // CreateInstance needs a parameterless constructor. If the type lacks the interface,
             // "as" gives null instead of throwing.
-            object o = System.Activator.CreateInstance(type);
-            return o as VisualCommanderExt.ICommand;
+            return System.Activator.CreateInstance(type) as VisualCommanderExt.ICommand;
         }
 
         public static VisualCommanderExt.IExtension CreateExtension(Assembly a)
@@ -27,8 +26,7 @@ namespace MideDex.VisualCommander
             if (type == null)
                 return null;
 
-            object o = System.Activator.CreateInstance(type);
-            return o as VisualCommanderExt.IExtension;
+            return System.Activator.CreateInstance(type) as VisualCommanderExt.IExtension;
         }
 
         /// <summary>
@@ -39,11 +37,9 @@ namespace MideDex.VisualCommander
         {
             try
             {
-                Type[] types = a.GetTypes();
-                foreach (var t in types)
+                foreach (var t in a.GetTypes())
                 {
-                    Type[] interfaces = t.GetInterfaces();
-                    foreach (var i in interfaces)
+                    foreach (var i in t.GetInterfaces())
                     {
                         if (i == type && !t.IsAbstract)
                             return t;

@@ -390,13 +390,9 @@ namespace MideDex.VisualCommander
         {
             try
             {
-                if (!closed && adapter != null)
+                if (!closed && adapter != null && adapter.PreProcessMessage(ref m))
                 {
-                    bool handled = adapter.PreProcessMessage(ref m);
-                    if (handled)
-                    {
-                        return handled;
-                    }
+                    return true;
                 }
             }
             catch (Exception e)

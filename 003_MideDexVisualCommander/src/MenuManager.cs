@@ -410,9 +410,8 @@ namespace MideDex.VisualCommander
             {
                 // Each entry keeps its own snippet reference for both its click and its status
                 // handler.
-                Snippet cValueForLambda = c;
-                var menuCommand = CreateDynamicMenuCommand((s, e) => OnDynamicMenuCommand(cValueForLambda),
-                                                           (s, e) => OnDynamicMenuCommandQueryStatus(s, cValueForLambda),
+                var menuCommand = CreateDynamicMenuCommand((s, e) => OnDynamicMenuCommand(c),
+                                                           (s, e) => OnDynamicMenuCommandQueryStatus(s, c),
                                                            400 + i);
                 mcs.AddCommand(menuCommand);
                 dynamicMenuCommands.Add(menuCommand);

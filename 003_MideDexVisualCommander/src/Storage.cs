@@ -212,8 +212,7 @@ namespace MideDex.VisualCommander
         {
             // CreateDirectory creates all missing parents, so a first save builds the whole data
             // folder path.
-            string directory = Path.GetDirectoryName(file);
-            CreateDirectory(directory);
+            CreateDirectory(Path.GetDirectoryName(file));
         }
 
         public static void CreateDirectory(string directory)
